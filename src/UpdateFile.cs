@@ -386,8 +386,8 @@ namespace CopyUpdateFiles
             // false. Every missing destination folder is then created.
             if (string.IsNullOrEmpty(this.LocalInstallFolder) == false)
             {
-                tmp_systemFolder = Path.Combine(this.LocalInstallFolder, "System\\Print");
-                tmp_eachSubjectPresenFolder = Path.Combine(this.LocalInstallFolder, "System\\Presen");
+                tmp_systemFolder = Path.Combine(this.LocalInstallFolder, "System", "Print");
+                tmp_eachSubjectPresenFolder = Path.Combine(this.LocalInstallFolder, "System", "Presen");
 
                 // This is a plain prefix test on the path string. The given path must start with
                 // the same spelling as the combined install path to count as a System folder.
@@ -396,8 +396,8 @@ namespace CopyUpdateFiles
 
             if (ret == false && string.IsNullOrEmpty(this.NetInstallFolder) == false)
             {
-                tmp_systemFolder = Path.Combine(this.NetInstallFolder, "System\\Print");
-                tmp_eachSubjectPresenFolder = Path.Combine(this.NetInstallFolder, "System\\Presen");
+                tmp_systemFolder = Path.Combine(this.NetInstallFolder, "System", "Print");
+                tmp_eachSubjectPresenFolder = Path.Combine(this.NetInstallFolder, "System", "Presen");
 
                 ret = (dir.IndexOf(tmp_systemFolder) == 0 || dir.IndexOf(tmp_eachSubjectPresenFolder) == 0); //0のが頭にあればSystemフォルダの何かである
             }
