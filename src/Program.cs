@@ -8,7 +8,7 @@ namespace CopyUpdateFiles
         ///<para>更新パッチフォルダをカレントにして起動する。</para>
         ///<para>CopyUpdateFiles.exe LocalInstallFolder [NetInstallFolder]</para>
         ///</summary>
-        /// <returns>ローカルのインストールフォルダの結果 0:Successful / -2:exeデーターフォルダー指定エラー / -3:追加の対象なし</returns>
+        /// <returns>ローカルのインストールフォルダの結果 0:Successful / -1:コピー失敗 / -2:exeデーターフォルダー指定エラー / -3:追加の対象なし</returns>
         static int Main(string[] args)
         {
             UpdateFile.GetUpdateSubjectIndex();
@@ -33,8 +33,10 @@ namespace CopyUpdateFiles
         ///</summary>
         private static int CopyFiles(UpdateFile updateFile, string InstallFolder)
         {
-            updateFile.CopyCabinetFiles(InstallFolder);
+            bool cabinetCopied = updateFile.CopyCabinetFiles(InstallFolder);
             int ret = updateFile.CopyAdditionFilesExtractingZip(InstallFolder);
+            if (cabinetCopied == false)
+                ret = -1;
             Console.WriteLine("{0}: {1}", InstallFolder, ret);
 
             return ret;

@@ -70,10 +70,13 @@ namespace CopyUpdateFiles
         ///<summary>
         /// xmlとcabファイルコピー
         ///</summary>
-        public void CopyCabinetFiles(string InstallFolder)
+        /// <returns>false when a pair could not be copied</returns>
+        public bool CopyCabinetFiles(string InstallFolder)
         {
+            bool ret = true;
+
             if (Directory.Exists(InstallFolder) == false)
-                return;
+                return ret;
 
             try
             {
@@ -95,18 +98,29 @@ namespace CopyUpdateFiles
                     // is never copied.
                     if ((File.Exists(srcCab) == true) && this.isFileNewer(srcXml, dstXml) == true)
                     {   //ファイルのコピー 上書き
-                        // The xml is written before its cab. An exception between the two leaves
-                        // the new xml with the old cab.
-                        File.Copy(srcXml, dstXml, true);
-                        File.Copy(srcCab, dstCab, true);
+                        // The cab is written before its xml, so a failed pair keeps its old xml
+                        // and is copied again on the next run. A failed pair does not stop the
+                        // others.
+                        try
+                        {
+                            File.Copy(srcCab, dstCab, true);
+                            File.Copy(srcXml, dstXml, true);
+                        }
+                        catch (Exception ex)
+                        {
+                            ex.Message.ToString();  //ビルドで消えます。
+                            ret = false;
+                        }
                     }
                 }
             }
             catch (Exception ex)
             {
-                // Any exception ends the loop. Pairs copied before it stay in place.
                 ex.Message.ToString();  //ビルドで消えます。
+                ret = false;
             }
+
+            return ret;
         }
 
         /// <summary>
@@ -143,9 +157,13 @@ namespace CopyUpdateFiles
             printRet = CopyAdditionFiles(InstallFolder, tempGuidFolder, 1);
             presenRet = CopyAdditionFiles(InstallFolder, tempGuidFolder, 2);
 
-            // The result is 0 when at least one of print or presen copied an archive. It is -3
-            // only when both found nothing to copy.
-            if (printRet != 0 && presenRet != 0)
+            // The result is -1 when a copy of print or presen failed. Otherwise it is 0 when at
+            // least one of them copied an archive, and -3 only when both found nothing to copy.
+            if (printRet == -1 || presenRet == -1)
+            {
+                ret = -1;
+            }
+            else if (printRet != 0 && presenRet != 0)
             {
                 ret = -3;
             }
@@ -160,7 +178,7 @@ namespace CopyUpdateFiles
         public int CopyAdditionFiles(string InstallFolder, string TempGuidFolder, int SystemIndex)
         {
             // The result stays -3 unless at least one archive was extracted and its folder copied
-            // into the install folder.
+            // into the install folder. It is -1 when copying a folder failed.
             int ret = -3; //Program が 100% Complete まで進むのが０なので…
 
             //mod_package.xmlとinst_package.xmlを突き合わせてアップデート対象フォルダを取得する。
@@ -222,10 +240,10 @@ namespace CopyUpdateFiles
                             
                             if (Directory.Exists(tempFolder) && Directory.Exists(destFolder))
                             {    
-                                this.CopyDirectory(tempFolder, destFolder);
+                                bool copied = this.CopyDirectory(tempFolder, destFolder);
                                 //あとかたづけ
                                 Microsoft.VisualBasic.FileIO.FileSystem.DeleteDirectory(tempFolder, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.DeletePermanently, Microsoft.VisualBasic.FileIO.UICancelOption.DoNothing);
-                                ret = 0; // OK
+                                ret = (copied == true && ret != -1) ? 0 : -1; // OK、コピーに失敗していれば -1
                             }
                             // The temporary archive copy is removed even when its folder was not
                             // found after extraction.
@@ -281,10 +299,10 @@ namespace CopyUpdateFiles
                     //Zip展開先と展開先フォルダが存在したら、コピー作業
                     if (Directory.Exists(tempFolder) && Directory.Exists(destFolder))
                     {    
-                        this.CopyDirectory(tempFolder, destFolder);
+                        bool copied = this.CopyDirectory(tempFolder, destFolder);
                         //あとかたづけ
                         Microsoft.VisualBasic.FileIO.FileSystem.DeleteDirectory(tempFolder, Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.DeletePermanently, Microsoft.VisualBasic.FileIO.UICancelOption.DoNothing);
-                        ret = 0; // OK
+                        ret = (copied == true && ret != -1) ? 0 : -1; // OK、コピーに失敗していれば -1
                     }
 
                     File.Delete(tempZip);
@@ -298,12 +316,15 @@ namespace CopyUpdateFiles
         ///<summary>
         ///フォルダー単位のコピー 速度より簡便性を優先させて再帰をさせています。
         ///</summary>
-        public void CopyDirectory(string srcDir, string dstDir, bool bSrcFileExistOnly = false)
+        /// <returns>false when a file or folder could not be copied</returns>
+        public bool CopyDirectory(string srcDir, string dstDir, bool bSrcFileExistOnly = false)
         {
+            bool ret = true;
+
             try
             {
                 if (Directory.Exists(srcDir) == false)
-                    return;
+                    return ret;
 
                 if (Directory.Exists(dstDir) == false)
                 {
@@ -311,7 +332,7 @@ namespace CopyUpdateFiles
                     // are never created. Only their existing subfolders receive files. Outside
                     // those paths, missing folders are created.
                     if (isSystemExeFolder(dstDir) == true)
-                        return;  //System内のフォルダ以外ではフォルダが存在するのが前提での処理なので、新規作成はしない
+                        return ret;  //System内のフォルダ以外ではフォルダが存在するのが前提での処理なので、新規作成はしない
 
                     Directory.CreateDirectory(dstDir);
                 }
@@ -343,15 +364,19 @@ namespace CopyUpdateFiles
                 foreach (string srcdir in Directory.GetDirectories(srcDir))
                 {
                     string dstdir = Path.Combine(dstDir, Path.GetFileName(srcdir));
-                    CopyDirectory(srcdir, dstdir);
+                    if (CopyDirectory(srcdir, dstdir) == false)
+                        ret = false;
                 }
             }
             catch (Exception ex)
             {
                 // Any exception ends copying of this folder level. Files already copied stay, and
-                // the caller gets no signal.
+                // false is returned.
                 ex.Message.ToString();  //ビルドで消えます。
+                ret = false;
             }
+
+            return ret;
         }
 
         private bool IsReadOnlyFile(string file)
@@ -717,11 +742,13 @@ namespace CopyUpdateFiles
             {
                 // This branch needs fileB to exist. CopyDirectory only reaches it when the
                 // destination exists.
+                // The numeric parts are used, as the version string can carry text after the
+                // numbers.
                 FileVersionInfo fviA = FileVersionInfo.GetVersionInfo(fileA);
-                VersionAttr VA = VersionAttr.Parse(fviA.FileVersion);
+                VersionAttr VA = VersionAttr.Parse(string.Format("{0}.{1}.{2}.{3}", fviA.FileMajorPart, fviA.FileMinorPart, fviA.FileBuildPart, fviA.FilePrivatePart));
 
                 FileVersionInfo fviB = FileVersionInfo.GetVersionInfo(fileB);
-                VersionAttr VB = VersionAttr.Parse(fviB.FileVersion);
+                VersionAttr VB = VersionAttr.Parse(string.Format("{0}.{1}.{2}.{3}", fviB.FileMajorPart, fviB.FileMinorPart, fviB.FileBuildPart, fviB.FilePrivatePart));
 
                 if (bTimeStampCompare == true)
                 {

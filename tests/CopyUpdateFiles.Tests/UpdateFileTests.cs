@@ -16,7 +16,7 @@ namespace CopyUpdateFiles.Tests
         [Fact]
         public void CopyCabinetFilesCopiesOnlyNewerPairsWithTheirCab()
         {
-            foreach (string name in new string[] { "newer", "alone", "same" })
+            foreach (string name in new string[] { "newer", "alone", "same", "inUse" })
             {
                 WriteFile(Installed("Installer", name + ".xml"), VersionXml("1.0"));
             }
@@ -25,9 +25,16 @@ namespace CopyUpdateFiles.Tests
             WriteFile(Path.Combine(PatchFolder, "alone.xml"), VersionXml("2.0"));
             WriteFile(Path.Combine(PatchFolder, "same.xml"), VersionXml("1.0"));
             WriteFile(Path.Combine(PatchFolder, "same.cab"), "cab");
+            WriteFile(Path.Combine(PatchFolder, "inUse.xml"), VersionXml("1.1"));
+            WriteFile(Path.Combine(PatchFolder, "inUse.cab"), "cab");
+            WriteFile(Installed("Installer", "inUse.cab"), "old cab");
 
-            updateFile.CopyCabinetFiles(InstallFolder);
+            using (File.Open(Installed("Installer", "inUse.cab"), FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.False(updateFile.CopyCabinetFiles(InstallFolder));
+            }
 
+            Assert.Equal(VersionXml("1.0"), File.ReadAllText(Installed("Installer", "inUse.xml")));
             Assert.Equal(VersionXml("1.1"), File.ReadAllText(Installed("Installer", "newer.xml")));
             Assert.True(File.Exists(Installed("Installer", "newer.cab")));
             Assert.Equal(VersionXml("1.0"), File.ReadAllText(Installed("Installer", "alone.xml")));
@@ -51,13 +58,22 @@ namespace CopyUpdateFiles.Tests
         }
 
         [Fact]
-        public void CopyAdditionFilesExtractingZipAnswersMissingFolderAndNothingToAdd()
+        public void CopyAdditionFilesExtractingZipAnswersMissingFolderNothingToAddAndFailedCopy()
         {
             WritePackages(new string[] { "1:Add1.zip:Pre1.zip" }, new string[] { "2:true:true" });
-            WriteZip("Add1.zip", "Add1/a.txt");
+            WriteZip("Add1.zip", "Add1/sub/a.txt");
+            WriteZip("Pre1.zip", "Pre1/b.txt");
 
             Assert.Equal(-2, updateFile.CopyAdditionFilesExtractingZip(Path.Combine(Root, "missing")));
             Assert.Equal(-3, updateFile.CopyAdditionFilesExtractingZip(InstallFolder));
+
+            WritePackages(new string[] { "1:Add1.zip:Pre1.zip" }, new string[] { "1:true:true" });
+            WriteFile(Installed("sub", "a.txt"), "installed");
+            File.SetLastWriteTime(Installed("sub", "a.txt"), DateTime.Now.AddDays(-1));
+            using (File.Open(Installed("sub", "a.txt"), FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal(-1, updateFile.CopyAdditionFilesExtractingZip(InstallFolder));
+            }
         }
 
         [Fact]
@@ -96,6 +112,10 @@ namespace CopyUpdateFiles.Tests
                 File.SetLastWriteTime(file[3] == "true" ? Installed(file[0]) : Path.Combine(srcFolder, file[0]), older);
             }
             File.SetAttributes(Installed("newer.txt"), FileAttributes.ReadOnly);
+            // This assembly's file version string carries text after the numbers.
+            string newerDll = new Uri(GetType().Assembly.CodeBase).LocalPath;
+            File.Copy(newerDll, Path.Combine(srcFolder, "lib.dll"));
+            File.Copy(new Uri(typeof(UpdateFile).Assembly.CodeBase).LocalPath, Installed("lib.dll"));
 
             updateFile.CopyDirectory(srcFolder, InstallFolder);
 
@@ -104,6 +124,7 @@ namespace CopyUpdateFiles.Tests
             Assert.Equal(VersionXml("1.0"), File.ReadAllText(Installed("sameVersion.xml")));
             Assert.Equal("source", File.ReadAllText(Installed("newer.txt")));
             Assert.Equal("installed", File.ReadAllText(Installed("older.txt")));
+            Assert.Equal(File.ReadAllBytes(newerDll), File.ReadAllBytes(Installed("lib.dll")));
         }
 
         [Fact]
