@@ -495,7 +495,7 @@ namespace CopyUpdateFiles
         /// <summary>
         /// インストールフォルダーのあるフォルダを指定してpresenフラグのあるインストールに限りIDを取得。
         /// </summary>
-        /// <param name="InstallFolder"></param>
+        /// <param name="dataFolder"></param>
         /// <returns>リストで取得</returns>
         private string getPresenInstalledIdsFromInstPackage(string dataFolder)
         {
